@@ -1,0 +1,8 @@
+namespace ACS800DatabaseInitializer
+{
+    partial class DatabaseScripts
+    {
+    }
+
+   
+}
