@@ -333,7 +333,9 @@ namespace RemoteViewer
 		    // that is the reason why this object has to be syncd here
             lock (requests)
             {
-                requests.Enqueue(new RefreshRequest());
+                RefreshRequest refreshRequest = new RefreshRequest();
+                this.SetupUpdateOrRefreshRequest(refreshRequest);
+                requests.Enqueue(refreshRequest);
             }
         }
 
@@ -555,7 +557,7 @@ namespace RemoteViewer
                 this.NotifyConnected();
 
                 // start decode buffer thread
-                (new Thread(this.DecodeBufferData)).Start();
+                (new Thread(this.DecodeBufferData) { IsBackground = true }).Start();
             }		
         }
 
@@ -864,7 +866,7 @@ namespace RemoteViewer
                             StartFPS();
 
                             // start decode buffer thread
-                            (new Thread(this.DecodeBufferData)).Start();
+                            (new Thread(this.DecodeBufferData) { IsBackground = true }).Start();
 
 			                break;
 
