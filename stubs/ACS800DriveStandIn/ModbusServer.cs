@@ -4,16 +4,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace ACS800DriveStandIn
 {
-    public class ModbusServer
+    public class ModbusServer : LoopbackServer
     {
-        TcpListener listener;
-
         public byte SlaveAddress = 1;
         public readonly Dictionary<int, ushort> Registers = new Dictionary<int, ushort>();
 
@@ -48,31 +44,7 @@ namespace ACS800DriveStandIn
             Registers[lowAddress] = (ushort)value;
         }
 
-        public int Start(int port)
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        public void Stop() => listener.Stop();
-
-        void AcceptLoop()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-        }
-
-        void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())

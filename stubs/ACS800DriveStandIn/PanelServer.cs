@@ -4,19 +4,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
 namespace ACS800DriveStandIn
 {
-    public class PanelServer
+    public class PanelServer : LoopbackServer
     {
         const int MaxRun = 16383;      // a compression code holds the pixel count in 14 bits
         const int FrameIntervalMS = 50;
 
-        TcpListener listener;
         readonly object frameLock = new object();
         readonly List<int[]> marks = new List<int[]>();
 
@@ -28,31 +26,7 @@ namespace ACS800DriveStandIn
         public readonly List<string> Touches = new List<string>();
         public byte[] LastFrame { get; private set; }
 
-        public int Start(int port)
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        public void Stop() => listener.Stop();
-
-        void AcceptLoop()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (SocketException) { }
-            catch (ObjectDisposedException) { }
-        }
-
-        void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             using (client)
             using (var stream = client.GetStream())
