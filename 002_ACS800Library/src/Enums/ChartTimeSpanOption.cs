@@ -9,12 +9,12 @@ namespace ACS800Library.Enums
     public enum ChartTimeSpanOption
     {
         [Description("Fifteen minutes")]
-        FifteenMinutes = 0,
+        Minutes15 = 0,
         [Description("One hour")]
-        Hour = 1,
+        Hours1 = 1,
         [Description("Four hours")]
-        FourHours = 2,
+        Hours4 = 2,
         [Description("One day")]
-        Day = 3
+        Hours24 = 3
     }
 }

@@ -34,7 +34,7 @@ namespace ACS800ViewModelLibrary.ViewModels
                     // selection when the page opens.
                     instance.AllDataPoints.Insert(0, new DataPoint() { DataPointID = 0, Description = "Please select" });
                     instance.SelectedDataPoint = instance.AllDataPoints.FirstOrDefault(d => d.DataPointID == 0);
-                    instance.ChartSettingsViewModel = new ChartSettingsViewModel(ChartTimeSpanOption.Last8Hours);
+                    instance.ChartSettingsViewModel = new ChartSettingsViewModel(ChartTimeSpanOption.Hours24);
 
                 }
                 return instance;

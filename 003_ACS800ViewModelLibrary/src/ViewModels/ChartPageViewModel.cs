@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using BackgroundWorker = ACS800Library.CodeFiles.BackgroundWorker;
 
 namespace ACS800ViewModelLibrary.ViewModels
 {

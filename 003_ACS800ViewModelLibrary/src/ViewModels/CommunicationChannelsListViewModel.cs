@@ -72,7 +72,7 @@ namespace ACS800ViewModelLibrary.ViewModels
                 return;
             }
             // If the service reports failure, the entered text is kept so the user can correct it.
-            if (!communicationsChannelServcie.AddCommunicationChannel(UserConfiguredCommunicationChannelPath, UserConfiguredCommunicationChannelName))
+            if (!communicationsChannelServcie.AddCommunicationChannel(UserConfiguredCommunicationChannelName, UserConfiguredCommunicationChannelPath))
             {
                 sendAlertMessage("Error adding the channel");
                 return;
