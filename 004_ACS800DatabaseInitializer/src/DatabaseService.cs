@@ -1,10 +1,11 @@
 using MartinCostello.SqlLocalDb;
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 
 namespace ACS800DatabaseInitializer
 {
-    public class DatabaseService
+    public partial class DatabaseService
     {
         /// <summary>
         /// Returns false and logs the message on any failure instead of throwing, so callers must
@@ -132,6 +133,7 @@ DROP TABLE IF EXISTS [dbo].[tbl_EventLog]|
 DROP TABLE IF EXISTS [dbo].[tbl_Devices]|
 DROP TABLE IF EXISTS [dbo].[tbl_DataPoints]|
 DROP TABLE IF EXISTS [dbo].[tbl_CommunicationChannels]|
+DROP TABLE IF EXISTS [dbo].[tbl_IODevices]|
 CREATE TABLE [dbo].[tbl_CommunicationChannels](
 	[ChannelID] [int] NOT NULL,
 	[ChannelType] [nvarchar](50) NOT NULL,
@@ -201,7 +203,11 @@ CREATE TABLE [dbo].[tbl_Measurements](
 (
 	[MeasurementID] ASC
 )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]
-) ON [PRIMARY]").Split('|'));
+) ON [PRIMARY]|
+CREATE TABLE [dbo].[tbl_IODevices](
+	[DeviceID] [int] NOT NULL PRIMARY KEY,
+	[LongDescription] [nvarchar](200) NULL
+)").Split('|'));
 
                 connection.Open();
                 SqlCommand cmd = new SqlCommand();
@@ -234,6 +240,50 @@ CREATE TABLE [dbo].[tbl_Measurements](
             }
 
             LogFileService.WriteLogEntry("All tables in ACS800 database created successfully", "INFO", null);
+            return true;
+        }
+
+        public bool InsertAllData()
+        {
+            LogFileService.WriteLogEntry("Inserting data in ACS800 database", "INFO", null);
+
+            try
+            {
+                // Connects as ACS800User, as CreateTables does, so it runs after the tables exist.
+                var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;initial catalog=ACS800;user id=ACS800User;password=<DB_PASSWORD>;");
+                connection.Open();
+
+                // A failing statement is logged and skipped, so the other rows are still inserted.
+                foreach (object[] statement in DatabaseScripts.SeedData)
+                {
+                    SqlCommand cmd = new SqlCommand((string)statement[0], connection);
+                    for (int i = 1; i < statement.Length; i++)
+                    {
+                        cmd.Parameters.AddWithValue("@p" + (i - 1), statement[i] ?? DBNull.Value);
+                    }
+
+                    string values = string.Join(", ", statement.Skip(1).Select(v => v ?? "NULL"));
+                    LogFileService.WriteLogEntry("Executing - " + cmd.CommandText + " with " + values, "INFO", null);
+                    try
+                    {
+                        cmd.ExecuteNonQuery();
+                    }
+                    catch (Exception e)
+                    {
+                        LogFileService.WriteLogEntry("ERROR Executing - " + cmd.CommandText + " with " + values, "ERROR", null);
+                        LogFileService.WriteLogEntry("Exception - " + e.ToString(), "ERROR", null);
+                    }
+                }
+
+                connection.Close();
+            }
+            catch (Exception e)
+            {
+                LogFileService.WriteLogEntry("Error inserting data in ACS800 database", "ERROR", e.Message);
+                return false;
+            }
+
+            LogFileService.WriteLogEntry("All data in ACS800 database inserted successfully", "INFO", null);
             return true;
         }
 
