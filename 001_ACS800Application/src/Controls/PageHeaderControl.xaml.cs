@@ -1,7 +1,6 @@
 using ACS800Library.CodeFiles;
 using ACS800Library.Events;
 using ACS800ViewModelLibrary;
-using ACS800ViewModelLibrary.IoC;
 using Microsoft.Win32;
 using System;
 using System.Configuration;
