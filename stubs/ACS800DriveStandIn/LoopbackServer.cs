@@ -32,7 +32,7 @@ namespace ACS800DriveStandIn
                 }
             }
             catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }    // stopped, also before the first accept
         }
 
         protected abstract void Serve(TcpClient client);
