@@ -139,8 +139,31 @@ namespace ACS800.Tests
         }
     }
 
-    public class GeniusProtocolErrorTests
+    public class GeniusProtocolTests
     {
+        [Fact]
+        public void AnOlderServerIsSentNoPreferredSizeAndPicksItsScreen()
+        {
+            var panel = new PanelServer { ServerVersion = 3 };
+            var listener = new RecordingListener();
+            var protocol = new GeniusProtocol("127.0.0.1", panel.Start(0)) { PreferredWidth = 100, PreferredHeight = 50 };
+            protocol.AddProtocolListener(listener);
+            protocol.StartCommunication();
+            try
+            {
+                Assert.True(listener.Connected.Wait(5000));
+                listener.WaitForFrames(2);
+                Assert.Equal(640, protocol.ScreenWidth);
+                Assert.Equal(480, protocol.ScreenHeight);
+                Assert.Empty(listener.Errors);
+            }
+            finally
+            {
+                protocol.AbortConnection();
+                panel.Stop();
+            }
+        }
+
         [Theory]
         [InlineData(7, 0, ProtocolError.NewVersionAvailable, true)]
         [InlineData(6, 1, ProtocolError.DisabledByUser, true)]
