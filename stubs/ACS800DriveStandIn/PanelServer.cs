@@ -89,8 +89,10 @@ namespace ACS800DriveStandIn
                     height = preferredHeight;
                 }
             }
-            if (ColorMode != 0 || mode < 1 || mode > 3)
-                mode = ColorMode != 0 ? ColorMode : 3;
+            if (ColorMode != 0)
+                mode = ColorMode;
+            else if (mode < 1 || mode > 3)
+                mode = 3;
             writer.Write((ushort)0x0103);
             writer.Write((ushort)width);
             writer.Write((ushort)height);

@@ -116,7 +116,7 @@ namespace ACS800ViewModelLibrary.ViewModels
             // With no measurements yet, UtcNow becomes the right edge of the chart.
             DateTime maxMeasurementDateTime = allMeasurements.Any() ? allMeasurements.Max(m => m.MeasurementDateTime) : DateTime.UtcNow;
             // Passes TimeSpanOption, which until the user picks one is the enum's default value,
-            // not the Minutes15 the settings were created with.
+            // Minutes15, the span the settings were created with.
             _chartSettingsViewModel.SetProperties(TimeSpanOption, maxMeasurementDateTime);
 
             MeasurementVMs = new ObservableCollection<DataPointMeasurementsViewModel>(result);
