@@ -19,7 +19,7 @@ namespace ACS800Application.Controls
     public class TouchScreenViewerControlWPF : Grid, IProtocolListener
     {
         private readonly Image screen = new Image { Stretch = Stretch.Uniform };
-        private readonly TextBlock status = new TextBlock { Margin = new Thickness(8), Foreground = Brushes.DarkRed, TextWrapping = TextWrapping.Wrap };
+        private readonly TextBlock status = new TextBlock { Margin = new Thickness(8), Foreground = Brushes.DarkRed, TextWrapping = TextWrapping.Wrap, IsHitTestVisible = false };
         private int displayWidth = 640;
         private int displayHeight = 480;
         private int screenWidth;
