@@ -57,15 +57,16 @@ namespace ACS800.Tests
                 Point(4, 101, "input", "short"),
                 Point(5, 301, "holding", "bool", multiplier: 10, bit: 2),
                 Point(6, 301, "input", "bool", bit: 3),
-                Point(7, 120, "input", "float"),
+                Point(7, 120, "input", "float", swap: true),
                 Point(8, 103, "input", "string"),
                 Point(9, 103, "coil", "ushort"),
+                Point(10, 120, "holding", "float", swap: true),
             });
 
-            Assert.Equal(new[] { 100000m, 35000m, 50m, -1200m, 1m, 0m, 42.5m },
+            Assert.Equal(new[] { 100000m, 35000m, 50m, -1200m, 1m, 0m, 42.5m, 42.5m },
                 measurements.Select(m => m.Value));
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, measurements.Select(m => m.DataPointID));
-            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6 }, measurements.Select(m => m.IndexNumber));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7, 10 }, measurements.Select(m => m.DataPointID));
+            Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6, 9 }, measurements.Select(m => m.IndexNumber));
             Assert.Single(measurements.Select(m => m.MeasurementDateTime).Distinct());
         }
     }

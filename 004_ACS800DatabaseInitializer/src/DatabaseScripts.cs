@@ -42,7 +42,7 @@ namespace ACS800DatabaseInitializer
             new object[] { DataPoint, 104, "holding", null, "01.05 Motor torque (%)", "short", false, 0.1m },
             new object[] { DataPoint, 105, "holding", null, "01.06 Power (W)", "uint", true, 0m },
             new object[] { DataPoint, 107, "holding", null, "01.14 Energy counter (kWh)", "uint", false, 0m },
-            new object[] { DataPoint, 120, "input", null, "01.35 Motor temperature (C)", "float", false, 0m },
+            new object[] { DataPoint, 120, "input", null, "01.35 Motor temperature (C)", "float", true, 0m },
             new object[] { DataPoint, 301, "holding", 2, "03.02 Status word: running", "bool", false, 0m },
         };
     }

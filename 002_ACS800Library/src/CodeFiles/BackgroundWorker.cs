@@ -212,40 +212,53 @@ namespace ACS800Library.CodeFiles
         /// <summary>
         /// Timer Elapse. Read data points
         /// </summary>
-        private async void timerReadData_Elapsed(object sender, ElapsedEventArgs e)
+        private void timerReadData_Elapsed(object sender, ElapsedEventArgs e)
         {
-            latestMeasurements.AddRange(dataCollectionService.ReadDataPoints(ActiveDataPoints));
-
-            // Trigger read data completed event
-            if (DataReadCompletedEvent != null)
+            // A tick that comes while the last one still reads is skipped, so one tick at a time
+            // adds to and clears the list. Exceptions end the tick; the timer keeps running.
+            if (!System.Threading.Monitor.TryEnter(latestMeasurements))
             {
-                DataReadCompletedEvent(this, EventArgs.Empty);
+                return;
             }
-
-            // lastInsertTime starts at DateTime.MinValue, so the first tick always saves.
-            if (lastInsertTime.AddSeconds(InsertIntervalInSeconds) < DateTime.UtcNow)
+            try
             {
-                // Save measurements to active measurement table
-                try
-                {
-                    MeasurementService measurementService = new MeasurementService();
-                    measurementService.InsertMeasurements(latestMeasurements);
-                    // Cleared only after a successful insert. On failure, the batch is kept and
-                    // retried on the next tick, since lastInsertTime is not updated.
-                    latestMeasurements.Clear();
+                latestMeasurements.AddRange(dataCollectionService.ReadDataPoints(ActiveDataPoints));
 
-                    if (DataInsertCompletedEvent != null)
+                // Trigger read data completed event
+                if (DataReadCompletedEvent != null)
+                {
+                    DataReadCompletedEvent(this, EventArgs.Empty);
+                }
+
+                // lastInsertTime starts at DateTime.MinValue, so the first tick always saves.
+                if (lastInsertTime.AddSeconds(InsertIntervalInSeconds) < DateTime.UtcNow)
+                {
+                    // Save measurements to active measurement table
+                    try
                     {
-                        DataInsertCompletedEvent(this, EventArgs.Empty);
-                    }
+                        MeasurementService measurementService = new MeasurementService();
+                        measurementService.InsertMeasurements(latestMeasurements);
+                        // Cleared only after a successful insert. On failure, the batch is kept and
+                        // retried on the next tick, since lastInsertTime is not updated.
+                        latestMeasurements.Clear();
 
-                    lastInsertTime = DateTime.UtcNow;
+                        if (DataInsertCompletedEvent != null)
+                        {
+                            DataInsertCompletedEvent(this, EventArgs.Empty);
+                        }
+
+                        lastInsertTime = DateTime.UtcNow;
+                    }
+                    catch (Exception exception)
+                    {
+                        // Insert failures go to the event log, not to AlertRaisedEvent.
+                        EventLogService.AddLogEntry(EventLogSourceTypes.Error, exception.Message, DateTime.UtcNow, null, 0);
+                    }
                 }
-                catch (Exception exception)
-                {
-                    // Insert failures go to the event log, not to AlertRaisedEvent.
-                    EventLogService.AddLogEntry(EventLogSourceTypes.Error, exception.Message, DateTime.UtcNow, null, 0);
-                }
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(latestMeasurements);
             }
         }
         public void TriggerAlertMessage(object sender, AlertRaisedEventArgs e)

@@ -199,18 +199,25 @@ namespace ACS800Library.CommunicationUtils
 			{
 				var addr = (ushort)dataPoint.Address;
 
-				ushort[] values;
+				ushort[] values = null;
 
 				if (dataPoint.AddressType == "input")
 				{
 					values = _master.ReadInputRegisters((byte)_channel.SlaveAddress, addr, 2);
-					// Input and holding registers are paired in opposite word order here. The cast
-					// to decimal throws for NaN or infinity.
-					returnValue = (decimal)ModbusUtility.GetSingle(values[0], values[1]);
 				}
 				else if (dataPoint.AddressType == "holding")
 				{
 					values = _master.ReadHoldingRegisters((byte)_channel.SlaveAddress, addr, 2);
+				}
+
+				// Words are paired as in ReadInt32Value: with SwapEndianness the first register is
+				// the high word. The cast to decimal throws for NaN or infinity.
+				if (dataPoint.SwapEndianness)
+				{
+					returnValue = (decimal)ModbusUtility.GetSingle(values[0], values[1]);
+				}
+				else
+				{
 					returnValue = (decimal)ModbusUtility.GetSingle(values[1], values[0]);
 				}
 

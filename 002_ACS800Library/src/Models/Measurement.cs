@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace ACS800Library.Models
 {
-    [Table("tbl_Measurement")]
+    [Table("tbl_Measurements")]
     public class Measurement
     {
         [Key]

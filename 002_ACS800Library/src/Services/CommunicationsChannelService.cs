@@ -53,16 +53,21 @@ namespace ACS800Library.Services
         /// <returns>Returns true if the record is saved.</returns>
         public bool SetDefaultCommunicationChannel(int channelID)
         {
-            // Every current default is cleared first, so after saving only the requested channel
-            // carries the flag.
+            // A channel that does not exist changes nothing and gives false. Otherwise every
+            // current default is cleared, so after saving only the requested channel carries the flag.
+            CommunicationChannel channelToUpdate = ctx.CommunicationChannels
+                                                      .FirstOrDefault(d => d.ChannelID == channelID);
+
+            if (channelToUpdate == null)
+            {
+                return false;
+            }
+
             foreach (CommunicationChannel channel in ctx.CommunicationChannels
                                                         .Where(d => d.IsDefault == true))
             {
                 channel.IsDefault = false;
             }
-
-            CommunicationChannel channelToUpdate = ctx.CommunicationChannels
-                                                      .FirstOrDefault(d => d.ChannelID == channelID);
 
             channelToUpdate.IsDefault = true;
 
@@ -106,8 +111,8 @@ namespace ACS800Library.Services
             }
 
             // The new ID is the current maximum plus one; for example, 7 when the highest existing
-            // ID is 6.
-            int maxChannelID = ctx.Database.SqlQuery<int>("SELECT MAX(ChannelID) FROM tbl_CommunicationChannels").FirstOrDefault();
+            // ID is 6, and 1 when the table is empty.
+            int maxChannelID = ctx.Database.SqlQuery<int?>("SELECT MAX(ChannelID) FROM tbl_CommunicationChannels").FirstOrDefault() ?? 0;
 
             CommunicationChannel channel = new CommunicationChannel();
 

@@ -72,12 +72,12 @@ namespace ACS800Library.Services
             using (ACS800DBContext ctx = new ACS800DBContext())
             {
                 // The end date becomes midnight after its day, so 31 March 14:00 becomes 1 April
-                // 00:00; with "<=" an entry stamped exactly at that midnight is also returned.
+                // 00:00; that midnight itself is excluded.
                 endDate = endDate.Date.AddDays(1);
 
                 var logEntries = ctx.EventLogEntries
                     .Include("SourceType")
-                    .Where(a => a.Date >= startDate && a.Date <= endDate && a.DeviceID == deviceId)
+                    .Where(a => a.Date >= startDate && a.Date < endDate && a.DeviceID == deviceId)
                     .OrderByDescending(b => b.Date)
                     .ToList();
 
@@ -86,8 +86,8 @@ namespace ACS800Library.Services
         }
 
         /// <summary>
-        /// A null source type returns entries from all sources; here the end bound is exclusive,
-        /// unlike the filtered branch.
+        /// A null source type returns entries from all sources; in both branches the end bound is
+        /// exclusive.
         /// </summary>
         public static List<EventLogEntry> GetLogEntries(DateTime startDate, DateTime endDate, string sourceTypeId = null )
         {
@@ -107,7 +107,7 @@ namespace ACS800Library.Services
                 {
                     return ctx.EventLogEntries
                         .Include("SourceType")
-                        .Where(a => a.Date >= startDate && a.Date <= endDate && a.SourceTypeID == sourceTypeId)
+                        .Where(a => a.Date >= startDate && a.Date < endDate && a.SourceTypeID == sourceTypeId)
                         .OrderByDescending(b => b.Date)
                         .ToList();
                 }

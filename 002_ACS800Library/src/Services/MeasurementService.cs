@@ -19,10 +19,15 @@ namespace ACS800Library.Services
 
         /// <summary>
         /// All rows go to the server as one batch of concatenated INSERT statements; an empty list
-        /// sends an empty command.
+        /// sends nothing and gives false.
         /// </summary>
         public bool InsertMeasurements(List<Measurement> measurements)
         {
+            if (measurements.Count == 0)
+            {
+                return false;
+            }
+
             string sql = "";
             foreach (Measurement m in measurements)
             {
@@ -35,10 +40,11 @@ namespace ACS800Library.Services
         public bool ResetMeasurementsTable()
         {
             // Truncating empties the table, and the reseed makes the next identity value start
-            // again from 1.
+            // again from 1. Neither statement counts rows, so success is the absence of an exception.
             string sql = "TRUNCATE TABLE tbl_Measurements; DBCC CHECKIDENT('tbl_Measurements', reseed, 1);";
 
-            return ctx.Database.ExecuteSqlCommand(sql) > 0;
+            ctx.Database.ExecuteSqlCommand(sql);
+            return true;
         }
 
         /// <summary>
