@@ -70,8 +70,8 @@ namespace ACS800.Tests
             Assert.Equal(step, settings.MajorStep);
             Assert.Equal("HH:mm", settings.LabelFormat);
             Assert.Equal(lastMeasurement, settings.MaximumChartTick);
-            TimeSpan window = DateTime.Now - settings.MinimumChartTick;
-            Assert.InRange(window.TotalMinutes, minutes - 0.1, minutes + 0.1);
+            Assert.Equal(lastMeasurement.AddMinutes(-minutes), settings.MinimumChartTick);
+            Assert.Equal(settings.MinimumChartTick, new ChartSettingsViewModel(span, null, lastMeasurement).MinimumChartTick);
         }
     }
 

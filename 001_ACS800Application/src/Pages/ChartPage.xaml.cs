@@ -36,6 +36,8 @@ namespace ACS800Application.Pages
                 }
             };
             chartCanvas.SizeChanged += (sender, e) => DrawChart();
+            // Each visit builds a new page and view model, so the old one stops refreshing.
+            Unloaded += (sender, e) => ViewModel.Cleanup();
         }
 
         /// <summary>

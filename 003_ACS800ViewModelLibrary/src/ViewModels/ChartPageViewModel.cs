@@ -85,13 +85,21 @@ namespace ACS800ViewModelLibrary.ViewModels
             // nothing.
             ReadIntervalOption = (DataCollectionReadIntervalOption)(BackgroundWorker.TimerIntervalInMilliseconds / 1000);
             refreshMeasurements(null, null);
-            // The worker is a singleton, and nothing here detaches this handler, so the worker
-            // keeps this view model reachable.
+            // The worker is a singleton, so this handler stays until Cleanup detaches it.
             BackgroundWorker.DataInsertCompletedEvent += refreshMeasurements;
         }
         #endregion
 
         #region Methods
+        /// <summary>
+        /// Detaches from the shared worker when the page goes, so the worker neither keeps this
+        /// view model nor refreshes it after each insert.
+        /// </summary>
+        public void Cleanup()
+        {
+            BackgroundWorker.Instance.DataInsertCompletedEvent -= refreshMeasurements;
+        }
+
         /// <summary>
         /// Rebuilds every line, one per active point in list order so colours line up. A fresh
         /// collection is assigned so the chart gets one change, not one per line.

@@ -25,7 +25,7 @@ namespace ACS800ViewModelLibrary.ViewModels
         {
             _minimumChartTick = minimumChartTick;
             _maximumChartTick = maximumChartTick;
-            SetProperties(chartTimeSpan);
+            SetProperties(chartTimeSpan, maximumChartTick);
         }
 
         public ChartSettingsViewModel(ChartTimeSpanOption chartTimeSpan)
@@ -136,21 +136,21 @@ namespace ACS800ViewModelLibrary.ViewModels
         {
             get
             {
-                // Recomputed from the clock on every read, so the left edge is one span before
-                // now, not before MaximumChartTick. Hours4 read at 12:00 gives 08:00.
+                // Recomputed on every read as one span before MaximumChartTick, which is now when
+                // no maximum is set. Hours4 with a maximum of 12:00 gives 08:00.
                 switch (MeasurementTimeSpan)
                 {
                     case ChartTimeSpanOption.Minutes15:
-                        _minimumChartTick = DateTime.Now.AddMinutes(-15);
+                        _minimumChartTick = MaximumChartTick.AddMinutes(-15);
                         break;
                     case ChartTimeSpanOption.Hours1:
-                        _minimumChartTick = DateTime.Now.AddHours(-1);
+                        _minimumChartTick = MaximumChartTick.AddHours(-1);
                         break;
                     case ChartTimeSpanOption.Hours4:
-                        _minimumChartTick = DateTime.Now.AddHours(-4);
+                        _minimumChartTick = MaximumChartTick.AddHours(-4);
                         break;
                     case ChartTimeSpanOption.Hours24:
-                        _minimumChartTick = DateTime.Now.AddDays(-1);
+                        _minimumChartTick = MaximumChartTick.AddDays(-1);
                         break;
                 }
 
