@@ -44,10 +44,11 @@ namespace ACS800.Tests
         readonly PanelServer panel = new PanelServer();
         readonly RecordingListener listener = new RecordingListener();
         RemoteViewerApplication application;
+        int port;
 
         RemoteViewerApplication StartViewer(int preferredWidth, int preferredHeight)
         {
-            int port = panel.Start(0);
+            port = panel.Start(0);
             RemoteViewerApplication.ResetInstance();
             application = RemoteViewerApplication.GetInstance();
             application.PreferredWidth = preferredWidth;
@@ -85,11 +86,20 @@ namespace ACS800.Tests
             listener.Mismatches = 0;
             listener.WaitForFrames(5);
             Assert.Equal(0, listener.Mismatches);
+
+            // updates that carry the whole frame uncompressed
+            panel.SendsUncompressed = true;
+            listener.WaitForFrames(5);
+            Assert.Equal(0, listener.Mismatches);
             Assert.Empty(listener.Errors);
 
-            application.StopGeniusProtocol(listener);
+            // destroyed while running, a new protocol starts again
             application.DestroyGeniusProtocol();
             Assert.Null(application.GeniusProtocol);
+            listener.Connected.Reset();
+            application.CreateGeniusProtocol("127.0.0.1", port);
+            application.StartGeniusProtocol(listener);
+            Assert.True(listener.Connected.Wait(5000));
         }
 
         [Fact]

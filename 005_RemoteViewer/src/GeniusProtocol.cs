@@ -311,15 +311,18 @@ namespace RemoteViewer
 
         /// <summary>
         /// Decoder loop. It waits until Run has filled frameData, hands that frame to the
-        /// listeners, and then lets Run fetch the next frame into the same array.
+        /// listeners, and then lets Run fetch the next frame into the same array. It ends on a stop
+        /// or when a reconnect has made new semaphores, and so a new decoder.
         /// </summary>
         void DecodeBufferData()
         {
-            while (!isStopRequested)
+            Semaphore frameAvailable = FrameAvailable, frameComplete = FrameComplete;
+            while (!isStopRequested && frameAvailable == FrameAvailable)
             {
-                FrameAvailable.WaitOne();
+                if (!frameAvailable.WaitOne(100))
+                    continue;
                 this.NotifyNewFrame(this.frameData);
-                FrameComplete.Release();
+                frameComplete.Release();
             }
         }
 
@@ -891,7 +894,11 @@ namespace RemoteViewer
 		                    // one frame fetch.
 		                    if (this.requests.Count > 0)
 		                    {
-                                Request req = requests.Dequeue();
+                                Request req;
+                                lock (requests)
+                                {
+                                    req = requests.Dequeue();
+                                }
                                 req.Execute(this.stream);
 		                    }
 		                    else
@@ -996,9 +1003,11 @@ namespace RemoteViewer
 
         public void Dispose()
         {
-            // Errors during teardown are swallowed so Dispose never throws.
+            // Errors during teardown are swallowed so Dispose never throws. The stop flag keeps
+            // Run from reconnecting once the socket is closed.
             try
             {
+                this.isStopRequested = true;
                 this.Disconnect();
 
                 // clean-up listeners

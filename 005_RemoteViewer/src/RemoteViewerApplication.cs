@@ -165,6 +165,8 @@ namespace RemoteViewer
             this.GeniusProtocol.Dispose();
             // release the GeniusProtocol object to flush any remaining threads
             this.GeniusProtocol = null;
+            // so that the next protocol created is started again
+            this.isGeniusProtocolStarted = false;
         }
 
     }

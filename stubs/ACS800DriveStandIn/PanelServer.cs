@@ -23,6 +23,7 @@ namespace ACS800DriveStandIn
         public string UserName;
         public string Password;
         public int ColorMode;           // 0: the mode the client asks for
+        public bool SendsUncompressed;  // updates carry the whole frame as it is
         public readonly List<string> Touches = new List<string>();
         public byte[] LastFrame { get; private set; }
 
@@ -135,10 +136,10 @@ namespace ACS800DriveStandIn
                 }
                 else
                 {
-                    byte[] section = Compress(frame, previous, width, bytesPerPixel);
+                    byte[] section = SendsUncompressed ? frame : Compress(frame, previous, width, bytesPerPixel);
                     writer.Write((ushort)261);
                     writer.Write((ushort)1);
-                    writer.Write(2U);               // compressed image section
+                    writer.Write(SendsUncompressed ? 1U : 2U);  // uncompressed or compressed image section
                     writer.Write((uint)section.Length);
                     writer.Write(section);
                 }

@@ -111,7 +111,7 @@ namespace RemoteViewer.Requests
             Stream.ReadBytes(CompressedDataBuffer, (int)uncompressedSize, 0);
 
             CheckFrameRange(0, NumBytesPerFrame);
-            Stream.ReadBytes(FrameData, NumBytesPerFrame, 0);
+            CompressedDataBuffer.CopyBytes(NumBytesPerFrame, FrameData, 0);
         }
 
         /// <summary>
