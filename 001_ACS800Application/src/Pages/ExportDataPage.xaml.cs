@@ -94,9 +94,11 @@ namespace ACS800Application.Pages
             ).ContinueWith((prevTask) =>
                 {
                     // The continuation runs whether or not the task faulted, so the busy state is
-                    // always cleared.
+                    // always cleared; a failed read or write shows its error instead of the count.
                     ViewModel.IsExporting = false;
-                    ViewModel.ExportResults = exportResults;
+                    ViewModel.ExportResults = prevTask.IsFaulted
+                        ? "The export failed: " + prevTask.Exception.GetBaseException().Message
+                        : exportResults;
                 }
             );
         }
