@@ -11,7 +11,7 @@ namespace ACS800.Tests
     public class DatabaseInitializerTests
     {
         [Fact]
-        public void RunsEveryStepInOrderAndLogsEachError()
+        public void StopsAtTheFirstFailedStepAndLogsItsError()
         {
             File.WriteAllText("DatabaseInitialization.log", "left from an earlier run");
             typeof(DatabaseService).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
@@ -20,10 +20,6 @@ namespace ACS800.Tests
             Assert.Equal(new[]
             {
                 "INFO : Creating instance", "ERROR : Error creating instance",
-                "INFO : Creating ACS800 database and login for ACS800User", "ERROR : Error creating ACS800 database and login for ACS800User",
-                "INFO : Creating ACS800User in ACS800 database", "ERROR : Error creating ACS800User in ACS800 database",
-                "INFO : Creating tables in ACS800 database", "ERROR : Error creating tables in ACS800 database",
-                "INFO : Inserting data in ACS800 database", "ERROR : Error inserting data in ACS800 database",
             }, log);
         }
 

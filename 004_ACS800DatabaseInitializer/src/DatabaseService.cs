@@ -46,7 +46,7 @@ namespace ACS800DatabaseInitializer
             {
                 // Connects to master because the ACS800 database may not exist yet and cannot be
                 // dropped while it is the connection's own catalog.
-                var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;Initial Catalog=master;Integrated Security=True");
+                using var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;Initial Catalog=master;Integrated Security=True");
                 // SINGLE_USER WITH ROLLBACK IMMEDIATE rolls back open transactions and disconnects
                 // other sessions, because DROP DATABASE fails while any connection is still using
                 // the database. The login is created only if missing, so an existing login keeps
@@ -89,7 +89,7 @@ namespace ACS800DatabaseInitializer
                 // This connects to ACS800 itself because CREATE USER applies to the current
                 // database; it must run after CreateDatabaseAndLogin has created both the database
                 // and the login.
-                var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;Initial Catalog=ACS800;Integrated Security=True");
+                using var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;Initial Catalog=ACS800;Integrated Security=True");
                 // CREATE USER is guarded so a rerun does not fail on an existing user, while the
                 // role membership is added every time because adding an existing member is not an
                 // error.
@@ -122,7 +122,7 @@ namespace ACS800DatabaseInitializer
                 // This connects with SQL authentication as ACS800User rather than Windows
                 // authentication, so it depends on the login from CreateDatabaseAndLogin and the
                 // db_owner membership from CreateDatabaseUser being in place first.
-                var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;initial catalog=ACS800;user id=ACS800User;password=<DB_PASSWORD>;");
+                using var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;initial catalog=ACS800;user id=ACS800User;password=<DB_PASSWORD>;");
                 // The script is split on '|' and each piece runs as its own command, so no
                 // statement may contain a '|' character. Tables are dropped before any are
                 // created, so a rerun starts from empty tables and loses all stored rows.
@@ -250,7 +250,7 @@ CREATE TABLE [dbo].[tbl_IODevices](
             try
             {
                 // Connects as ACS800User, as CreateTables does, so it runs after the tables exist.
-                var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;initial catalog=ACS800;user id=ACS800User;password=<DB_PASSWORD>;");
+                using var connection = new SqlConnection(@"data source=(LocalDb)\ACS800LocalDBInstance;initial catalog=ACS800;user id=ACS800User;password=<DB_PASSWORD>;");
                 connection.Open();
 
                 // A failing statement is logged and skipped, so the other rows are still inserted.

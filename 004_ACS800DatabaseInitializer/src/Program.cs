@@ -6,8 +6,8 @@ namespace ACS800DatabaseInitializer
     class Program
     {
         /// <summary>
-        /// Steps run in a fixed order because each one builds on what the one before created. No
-        /// step is guarded, so an exception stops all later steps.
+        /// Steps run in a fixed order because each one builds on what the one before created, so a
+        /// step that fails stops all later steps.
         /// </summary>
         static void Main(string[] args)
         {
@@ -18,16 +18,20 @@ namespace ACS800DatabaseInitializer
             DatabaseService dService = new DatabaseService();
 
             // Step 3 - Initialize the database instance
-            dService.CreateDatabaseInstance();
+            if (!dService.CreateDatabaseInstance())
+                return;
 
             // Step 4 - Create the Database and a login
-            dService.CreateDatabaseAndLogin();
+            if (!dService.CreateDatabaseAndLogin())
+                return;
 
             // Step 5 - Create the database user
-            dService.CreateDatabaseUser();
+            if (!dService.CreateDatabaseUser())
+                return;
 
             // Step 6 - Create all of the tables
-            dService.CreateTables();
+            if (!dService.CreateTables())
+                return;
 
             // Step 7 - Insert the Data
             dService.InsertAllData();
