@@ -156,7 +156,8 @@ namespace ACS800.Tests
         {
             var panel = new PanelServer { ServerVersion = 3 };
             var listener = new RecordingListener();
-            var protocol = new GeniusProtocol("127.0.0.1", panel.Start(0)) { PreferredWidth = 100, PreferredHeight = 50 };
+            // the 5000 ms request timeout that RemoteViewerApplication gives, for the full-size screen
+            var protocol = new GeniusProtocol("127.0.0.1", panel.Start(0), 5000) { PreferredWidth = 100, PreferredHeight = 50 };
             protocol.AddProtocolListener(listener);
             protocol.StartCommunication();
             try
