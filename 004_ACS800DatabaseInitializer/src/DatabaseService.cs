@@ -218,17 +218,8 @@ CREATE TABLE [dbo].[tbl_IODevices](
                 // open the connection or build the command reach the outer catch.
                 foreach (string command in commands)
                 {
-                    LogFileService.WriteLogEntry("Executing - " + command.Trim(), "INFO", null);
                     cmd.CommandText = command;
-                    try
-                    {
-                        cmd.ExecuteNonQuery();
-                    }
-                    catch (Exception e)
-                    {
-                        LogFileService.WriteLogEntry("ERROR Executing - " + command.Trim(), "ERROR", null);
-                        LogFileService.WriteLogEntry("Exception - " + e.ToString(), "ERROR", null);
-                    }
+                    ExecuteAndLog(cmd, command.Trim());
                 }
                 
                 connection.Close();
@@ -263,16 +254,7 @@ CREATE TABLE [dbo].[tbl_IODevices](
                     }
 
                     string values = string.Join(", ", statement.Skip(1).Select(v => v ?? "NULL"));
-                    LogFileService.WriteLogEntry("Executing - " + cmd.CommandText + " with " + values, "INFO", null);
-                    try
-                    {
-                        cmd.ExecuteNonQuery();
-                    }
-                    catch (Exception e)
-                    {
-                        LogFileService.WriteLogEntry("ERROR Executing - " + cmd.CommandText + " with " + values, "ERROR", null);
-                        LogFileService.WriteLogEntry("Exception - " + e.ToString(), "ERROR", null);
-                    }
+                    ExecuteAndLog(cmd, cmd.CommandText + " with " + values);
                 }
 
                 connection.Close();
@@ -285,6 +267,24 @@ CREATE TABLE [dbo].[tbl_IODevices](
 
             LogFileService.WriteLogEntry("All data in ACS800 database inserted successfully", "INFO", null);
             return true;
+        }
+
+        /// <summary>
+        /// Runs one statement of a step. A failure is logged and skipped, so the step's other
+        /// statements still run.
+        /// </summary>
+        private static void ExecuteAndLog(SqlCommand cmd, string description)
+        {
+            LogFileService.WriteLogEntry("Executing - " + description, "INFO", null);
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+                LogFileService.WriteLogEntry("ERROR Executing - " + description, "ERROR", null);
+                LogFileService.WriteLogEntry("Exception - " + e.ToString(), "ERROR", null);
+            }
         }
 
     }
