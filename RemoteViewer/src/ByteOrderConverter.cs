@@ -9,8 +9,8 @@ namespace RemoteViewer
             // BitConverter works in the host's byte order, so every branch below is relative to
             // it: a request that already matches the host leaves the array untouched and counts as
             // success.
-            bool flag = BitConverter.IsLittleEndian;
-            if ((byteOrder == RemoteViewer.Enums.ByteOrder.LittleEndian && flag) || (byteOrder == RemoteViewer.Enums.ByteOrder.BigEndian && !flag))
+            bool isHostLittleEndian = BitConverter.IsLittleEndian;
+            if ((byteOrder == RemoteViewer.Enums.ByteOrder.LittleEndian && isHostLittleEndian) || (byteOrder == RemoteViewer.Enums.ByteOrder.BigEndian && !isHostLittleEndian))
             {
                 return true;
             }
@@ -81,7 +81,7 @@ namespace RemoteViewer
                 // The bytes are written back in host order: reversed on a little-endian host, as
                 // read on a big-endian one. Reordering is its own inverse here, so the same
                 // routine serves both encoding and decoding.
-                if (flag)
+                if (isHostLittleEndian)
                 {
                     b[0] = b5;
                     b[1] = b4;
@@ -166,7 +166,7 @@ namespace RemoteViewer
                             return false;
                         }
                 }
-                if (flag)
+                if (isHostLittleEndian)
                 {
                     b[0] = b9;
                     b[1] = b8;

@@ -188,8 +188,8 @@ namespace RemoteViewer
         /// </summary>
         protected bool ReorderBytes(byte[] b, RemoteViewer.Enums.ByteOrder byteOrder)
         {
-            bool flag = BitConverter.IsLittleEndian;
-            if ((byteOrder == RemoteViewer.Enums.ByteOrder.LittleEndian && flag) || (byteOrder == RemoteViewer.Enums.ByteOrder.BigEndian && !flag))
+            bool isHostLittleEndian = BitConverter.IsLittleEndian;
+            if ((byteOrder == RemoteViewer.Enums.ByteOrder.LittleEndian && isHostLittleEndian) || (byteOrder == RemoteViewer.Enums.ByteOrder.BigEndian && !isHostLittleEndian))
             {
                 return true;
             }
@@ -250,7 +250,7 @@ namespace RemoteViewer
                             return false;
                         }
                 }
-                if (flag)
+                if (isHostLittleEndian)
                 {
                     b[0] = b5;
                     b[1] = b4;
@@ -332,7 +332,7 @@ namespace RemoteViewer
                             return false;
                         }
                 }
-                if (flag)
+                if (isHostLittleEndian)
                 {
                     b[0] = b9;
                     b[1] = b8;
@@ -618,12 +618,12 @@ namespace RemoteViewer
         {
             // Widening to long before multiplying keeps values above int range from overflowing:
             // the largest uint times 10^7 still fits in a long.
-            long num = DecodeUint(byteOrder);
-            if (num <= 0)
+            long seconds = DecodeUint(byteOrder);
+            if (seconds <= 0)
             {
                 return default(DateTime);
             }
-            return UTCBaseTime.Add(new TimeSpan(num * 10000000));
+            return UTCBaseTime.Add(new TimeSpan(seconds * TimeSpan.TicksPerSecond));
         }
 
         /// <summary>

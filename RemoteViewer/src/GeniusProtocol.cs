@@ -156,7 +156,6 @@ namespace RemoteViewer
             }
             set
             {
-                value = value;
             }
         }
 
@@ -805,7 +804,7 @@ namespace RemoteViewer
 	            reqPrefBuffer.EncodeUshort((ushort) this.PreferredWidth, endianness);
 	            reqPrefBuffer.EncodeUshort((ushort) this.PreferredHeight, endianness);
 	            // Whatever is requested here, the color mode in the reply is the one used.
-	            reqPrefBuffer.EncodeUshort(3, endianness); // color mode
+	            reqPrefBuffer.EncodeUshort((ushort)ColorMode.RGB888, endianness);
 	            this.stream.WriteBytes(reqPrefBuffer);
             }
 
@@ -922,15 +921,15 @@ namespace RemoteViewer
 
 	                if (ex is ProtocolException)
 	                {
-                        ProtocolException ex2 = (ProtocolException)ex;
+                        ProtocolException protocolException = (ProtocolException)ex;
 	                    // if it has reached the status above (max-connection-exceeded), then we don't need to try again,
 	                    // fix the error before we attempt any connection
-	                    if ((ex2.ErrorCode == ProtocolError.RemoteError)                        ||
-	                        (ex2.ErrorCode == ProtocolError.MaximumConnectionsExceeded)         ||
-	                        (ex2.ErrorCode == ProtocolError.InvalidProtocolVersionNumber)       ||
-	                        (ex2.ErrorCode == ProtocolError.NewVersionAvailable)                ||
-	                        (ex2.ErrorCode == ProtocolError.DisabledByUser)                     ||
-	                     	(ex2.ErrorCode == ProtocolError.ConnectionError))
+	                    if ((protocolException.ErrorCode == ProtocolError.RemoteError)                        ||
+	                        (protocolException.ErrorCode == ProtocolError.MaximumConnectionsExceeded)         ||
+	                        (protocolException.ErrorCode == ProtocolError.InvalidProtocolVersionNumber)       ||
+	                        (protocolException.ErrorCode == ProtocolError.NewVersionAvailable)                ||
+	                        (protocolException.ErrorCode == ProtocolError.DisabledByUser)                     ||
+	                     	(protocolException.ErrorCode == ProtocolError.ConnectionError))
 	                    {
                             // These errors set the stop flag, so Run ends after notifying the
                             // listeners.

@@ -59,14 +59,14 @@ namespace RemoteViewer
 					{
 					    try
 					    {
-							int num = Stream.EndRead(r);
+							int numBytesThisRead = Stream.EndRead(r);
 
 							// Zero bytes means the peer closed the connection. Because this throw
 							// is inside the try, it surfaces as ProtocolError.
-							if (0 == num)
+							if (0 == numBytesThisRead)
 								throw new ProtocolException(ProtocolError.StreamReadTimeOut);
 
-							numBytesRead += num;
+							numBytesRead += numBytesThisRead;
 					    }
 					    catch
 					    {

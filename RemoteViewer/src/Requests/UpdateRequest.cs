@@ -8,7 +8,7 @@ namespace RemoteViewer.Requests
     public class UpdateRequest : RefreshRequest
     {
         protected static ushort UPDATE_REQUEST_ID = 5;
-        protected static ushort UPDATE_RESPONSE_ID = 261;
+        protected static ushort UPDATE_RESPONSE_ID = 0x0105;
         protected static int UPDATE_REQUEST_LENGTH = 2;
 
         protected static int UPDATE_RESPONSE_HEADER_LENGTH = 4;
