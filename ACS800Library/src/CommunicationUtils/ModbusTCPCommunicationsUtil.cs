@@ -57,7 +57,7 @@ namespace ACS800Library.CommunicationUtils
 			_channel = channel;
 			// The constructor connects at once, so an unreachable host throws here and no object
 			// is made.
-			_client = new TcpClient(_channel.FullPath, (int)_channel.PortNumber);
+			_client = new TcpClient(_channel.FullPath, _channel.PortNumber);
 			var factory = new ModbusFactory();
 			_master = factory.CreateMaster(_client);
 			_logError = true;

@@ -3,7 +3,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace ACS800Library.Models
 {
-	[System.ComponentModel.DataAnnotations.Schema.Table("tbl_CommunicationChannels")]
+	[Table("tbl_CommunicationChannels")]
 	public class CommunicationChannel
 	{
 		[Required]

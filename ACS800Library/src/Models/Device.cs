@@ -7,7 +7,7 @@ namespace ACS800Library.Models
 	/// Entity mapped to the tbl_Devices table; each property is pinned to a column of the same
 	/// name.
 	/// </summary>
-	[System.ComponentModel.DataAnnotations.Schema.Table("tbl_Devices")]
+	[Table("tbl_Devices")]
 	public class Device
 	{
 		[Column("DeviceID")]

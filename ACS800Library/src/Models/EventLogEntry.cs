@@ -5,7 +5,7 @@ using ACS800Library.CodeFiles;
 
 namespace ACS800Library.Models
 {
-	[System.ComponentModel.DataAnnotations.Schema.Table("tbl_EventLog")]
+	[Table("tbl_EventLog")]
 	public class EventLogEntry
 	{
 	    [Column("EventLogEntryID")]

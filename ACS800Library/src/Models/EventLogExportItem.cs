@@ -5,7 +5,7 @@ namespace ACS800Library.Models
 {
 	public class EventLogExportItem
 	{
-		public System.DateTime Date { get; set; }
+		public DateTime Date { get; set; }
 	    [NotMapped]
 		public DateTime LocalDateTime { get { return Date.ToLocalTime(); } }
 		public string EventSource { get; set; }

@@ -158,7 +158,7 @@ namespace ACS800Library.Services
 
                 if (value != null)
                 {
-                    return dataPoint.Multiplier > 0 ? value.Value * dataPoint.Multiplier : Convert.ToDecimal(value.Value);
+                    return dataPoint.Multiplier > 0 ? value.Value * dataPoint.Multiplier : value.Value;
                 }
                 else
                 {
