@@ -41,10 +41,10 @@ namespace ACS800ViewModelLibrary.ViewModels
 
             _activeDataPointsListViewModel = new ChartDataPointListViewModel();
 
-            BackgroundWorker BackgroundWorker = BackgroundWorker.Instance;
+            BackgroundWorker backgroundWorker = BackgroundWorker.Instance;
             // Returning here leaves AddDataPointCommand, AllDataPoints, MeasurementVMs and the
             // chart settings unset.
-            if (BackgroundWorker.CurrentDevice == null)
+            if (backgroundWorker.CurrentDevice == null)
             {
                 sendAlertMessage("Invalid device selection.\nPlease select a valid device using the System Configuration tab.");
                 return;
@@ -52,7 +52,7 @@ namespace ACS800ViewModelLibrary.ViewModels
 
             // The stored IndexNumber picks the colour, so a stored index outside 0–7 throws at
             // colors[...].
-            foreach (DataPoint dataPoint in dataPointService.GetAllActiveDataPoints(BackgroundWorker.CurrentDevice.DeviceTypeID).OrderBy(a => a.IndexNumber))
+            foreach (DataPoint dataPoint in dataPointService.GetAllActiveDataPoints(backgroundWorker.CurrentDevice.DeviceTypeID).OrderBy(a => a.IndexNumber))
             {
                 ChartDataPointViewModel _chartDataPointViewModel = new ChartDataPointViewModel()
                 {
@@ -68,7 +68,7 @@ namespace ACS800ViewModelLibrary.ViewModels
                 _activeDataPointsListViewModel.ActiveDataPoints.Add(_chartDataPointViewModel);
             }
 
-            AllDataPoints = dataPointService.GetAllDataPoints(BackgroundWorker.CurrentDevice.DeviceTypeID);
+            AllDataPoints = dataPointService.GetAllDataPoints(backgroundWorker.CurrentDevice.DeviceTypeID);
             // The placeholder with ID 0 at position 0 means "nothing selected". It is inserted
             // into the list the service returned.
             AllDataPoints.Insert(0, new DataPoint { DataPointID = 0, Description = "Please select" });
@@ -83,10 +83,10 @@ namespace ACS800ViewModelLibrary.ViewModels
             // Reads the interval as whole seconds, e.g. 5000 ms gives 5, which the setter writes
             // back as 5000. A result of 0 equals the field's default, so the setter writes
             // nothing.
-            ReadIntervalOption = (DataCollectionReadIntervalOption)(BackgroundWorker.TimerIntervalInMilliseconds / 1000);
+            ReadIntervalOption = (DataCollectionReadIntervalOption)(backgroundWorker.TimerIntervalInMilliseconds / 1000);
             refreshMeasurements(null, null);
             // The worker is a singleton, so this handler stays until Cleanup detaches it.
-            BackgroundWorker.DataInsertCompletedEvent += refreshMeasurements;
+            backgroundWorker.DataInsertCompletedEvent += refreshMeasurements;
         }
         #endregion
 
@@ -174,7 +174,7 @@ namespace ACS800ViewModelLibrary.ViewModels
                 resetActiveDataPointColors();
                 // The worker list is read back from storage, so it must come after the status
                 // writes above.
-                setBackroundWorkerActiveDataPointList();
+                setBackgroundWorkerActiveDataPointList();
 
                 // Back to the placeholder, so a second click does not try to add the same point
                 // again.
@@ -327,26 +327,26 @@ namespace ACS800ViewModelLibrary.ViewModels
                 // Removed before recolouring, so the remaining items are renumbered without a gap.
                 ActiveDataPointsListViewModel.ActiveDataPoints.Remove(_chartDataPointViewModel);
                 // Detached so further changes on the removed item are ignored.
-                _chartDataPointViewModel.PropertyChanged -= new PropertyChangedEventHandler(activeDataPoint_PropertyChanged);
+                _chartDataPointViewModel.PropertyChanged -= activeDataPoint_PropertyChanged;
                 // Stored as inactive with index -1.
                 new DataPointService().SetDataPointStatus(_chartDataPointViewModel.DataPointID, false, -1);
 
                 resetActiveDataPointColors();
-                setBackroundWorkerActiveDataPointList();
+                setBackgroundWorkerActiveDataPointList();
                 RaisePropertyChanged(() => ActiveDataPointsListViewModel);
             }
         }
         #endregion
 
         #region Helpers
-        private void setBackroundWorkerActiveDataPointList()
+        private void setBackgroundWorkerActiveDataPointList()
         {
             DataPointService dataPointService = new DataPointService();
 
-            BackgroundWorker BackgroundWorker = BackgroundWorker.Instance;
+            BackgroundWorker backgroundWorker = BackgroundWorker.Instance;
             // Reads the active set from storage, so every status write must be done before this
             // call.
-            BackgroundWorker.ActiveDataPoints = dataPointService.GetAllActiveDataPoints(BackgroundWorker.CurrentDevice.DeviceTypeID);
+            backgroundWorker.ActiveDataPoints = dataPointService.GetAllActiveDataPoints(backgroundWorker.CurrentDevice.DeviceTypeID);
         }
 
         private void sendAlertMessage(string message)

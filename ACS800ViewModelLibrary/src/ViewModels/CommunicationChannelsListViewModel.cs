@@ -43,8 +43,8 @@ namespace ACS800ViewModelLibrary.ViewModels
 
         private void ReloadChannels()
         {
-            var communicationsChannelServcie = new CommunicationsChannelService();
-            var channels = communicationsChannelServcie.GetAllCommunicationChannels();
+            var communicationsChannelService = new CommunicationsChannelService();
+            var channels = communicationsChannelService.GetAllCommunicationChannels();
             // A new collection is built on each reload; the old rows are dropped along with their
             // handlers.
             _allCommunicationChannels = new ObservableCollection<CommunicationChannelViewModel>(channels.Select(c => new CommunicationChannelViewModel(c)));
@@ -63,7 +63,7 @@ namespace ACS800ViewModelLibrary.ViewModels
 
         public void AddChannel()
         {
-            var communicationsChannelServcie = new CommunicationsChannelService();
+            var communicationsChannelService = new CommunicationsChannelService();
             // A path shorter than 6 characters, or an empty path or name, is rejected before the
             // service is called.
             if (string.IsNullOrEmpty(UserConfiguredCommunicationChannelPath) || UserConfiguredCommunicationChannelPath.Length < 6 || string.IsNullOrEmpty(UserConfiguredCommunicationChannelName))
@@ -72,7 +72,7 @@ namespace ACS800ViewModelLibrary.ViewModels
                 return;
             }
             // If the service reports failure, the entered text is kept so the user can correct it.
-            if (!communicationsChannelServcie.AddCommunicationChannel(UserConfiguredCommunicationChannelName, UserConfiguredCommunicationChannelPath))
+            if (!communicationsChannelService.AddCommunicationChannel(UserConfiguredCommunicationChannelName, UserConfiguredCommunicationChannelPath))
             {
                 sendAlertMessage("Error adding the channel");
                 return;
