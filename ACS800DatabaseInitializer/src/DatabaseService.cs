@@ -126,7 +126,7 @@ namespace ACS800DatabaseInitializer
                 // The script is split on '|' and each piece runs as its own command, so no
                 // statement may contain a '|' character. Tables are dropped before any are
                 // created, so a rerun starts from empty tables and loses all stored rows.
-                string[] commands = ((@"
+                string[] commands = @"
 DROP TABLE IF EXISTS [dbo].[tbl_Measurements]|
 DROP TABLE IF EXISTS [dbo].[tbl_EventLogSourceTypes]|
 DROP TABLE IF EXISTS [dbo].[tbl_EventLog]|
@@ -207,7 +207,7 @@ CREATE TABLE [dbo].[tbl_Measurements](
 CREATE TABLE [dbo].[tbl_IODevices](
 	[DeviceID] [int] NOT NULL PRIMARY KEY,
 	[LongDescription] [nvarchar](200) NULL
-)").Split('|'));
+)".Split('|');
 
                 connection.Open();
                 SqlCommand cmd = new SqlCommand();
