@@ -28,7 +28,7 @@ namespace ACS800Application.Pages
         }
 
         /// <summary>
-        /// Sopecific constructor for the class (attaches specific view model)
+        /// Specific constructor for the class (attaches specific view model)
         /// </summary>
         public ExportDataPage(ExportDataPageViewModel specificViewModel)
             : base(specificViewModel)

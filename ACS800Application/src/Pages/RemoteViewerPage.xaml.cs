@@ -22,7 +22,7 @@ namespace ACS800Application.Pages
         }
 
         /// <summary>
-        /// Sopecific constructor for the class (attaches specific view model)
+        /// Specific constructor for the class (attaches specific view model)
         /// </summary>
         public RemoteViewerPage(RemoteViewerPageViewModel specificViewModel)
             : base(specificViewModel)
